@@ -48,7 +48,7 @@ namespace LogAnalyzer
             this.isNextEntryFound = false;
             this.IsEof = false;
             this.CurrentLine = 0;
-            this.sr = new StreamReader(stream);
+            this.sr = new StreamReader(stream, leaveOpen: true);
         }
 
         private bool ReadNextLine()
@@ -70,13 +70,14 @@ namespace LogAnalyzer
         public void Reset()
         {
             if (sr != null) sr.Close();
+            this.Stream.Seek(0, SeekOrigin.Begin);
 
             Init(this.Stream, this.LineMatchPattern);
         }
 
         public void Load(string file, string lineMatchPattern)
         {
-            FileStream fs = new FileStream(file, FileMode.Open);
+            FileStream fs = new FileStream(file, FileMode.Open, FileAccess.Read);
 
             Init(fs, lineMatchPattern);
         }
@@ -181,7 +182,7 @@ namespace LogAnalyzer
                     }
                 }
 
-                if (entryFound && !isNextEntryFound)
+                if (entryFound && !isNextEntryFound && line != null)
                 {
                     sb.Append(line);
                     sb.Append(Environment.NewLine);
