@@ -9,7 +9,7 @@ namespace LogAnalyzer.Example
     {
         public static void Main(string[] args)
         {
-            LogParser parser = new LogParser(args[0], @"^\d{4}-\d{2}-\d{2} ");
+            using LogParser parser = new LogParser(args[0], @"^\d{4}-\d{2}-\d{2} ");
             parser.DateFetchRules(@"^(\S+ \S+)", "yyyy-MM-dd HH:mm:ss", 1, CultureInfo.InvariantCulture);
             parser.LevelFetchRules(@"^\S+ \S+ (\S+)", 1);
             if (args.Length > 1) parser.SkipLines(int.Parse(args[1]));

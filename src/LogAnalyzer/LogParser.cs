@@ -7,7 +7,7 @@ using System.Globalization;
 
 namespace LogAnalyzer
 {
-    public class LogParser
+    public class LogParser : IDisposable
     {
         public string LineMatchPattern { get; private set; }
         public string DateMatchPattern { get; private set; }
@@ -20,6 +20,7 @@ namespace LogAnalyzer
         public CultureInfo DateCultureInfo { get; private set; }
 
         private StreamReader sr;
+        private FileStream fileStream;
         private string line;
 
         private bool includeMatchDate;
@@ -79,12 +80,20 @@ namespace LogAnalyzer
         {
             FileStream fs = new FileStream(file, FileMode.Open, FileAccess.Read);
 
-            Init(fs, lineMatchPattern);
+            Load(fs, lineMatchPattern);
+            this.fileStream = fs;
         }
 
         public void Load(Stream stream, string lineMatchPattern)
         {
+            Dispose();
             Init(stream, lineMatchPattern);
+        }
+
+        // closes the file opened by Load(file); a stream given by the caller stays open
+        public void Dispose()
+        {
+            if (fileStream != null) fileStream.Close();
         }
 
         public void DateFetchRules(string dateMatchPattern, string dateTimeFormat, int dateCapturingGroup = 0, CultureInfo dateCultureInfo = null)

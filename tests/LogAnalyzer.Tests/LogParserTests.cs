@@ -22,7 +22,7 @@ namespace LogAnalyzer.Tests
         }
 
         [Fact]
-        public void OpensALogFileByPathForReadingOnly()
+        public void OpensALogFileByPathForReadingOnlyAndClosesIt()
         {
             string path = Path.GetTempFileName();
             File.WriteAllText(path, Log);
@@ -32,6 +32,12 @@ namespace LogAnalyzer.Tests
                 Assert.False(parser.Stream.CanWrite);
                 Assert.Equal(2, parser.FetchNext().Line);
                 Assert.Equal(3, parser.FetchNext().Line);
+
+                Stream first = parser.Stream;
+                parser.Load(path, LinePattern);
+                Assert.False(first.CanRead);
+                parser.Dispose();
+                Assert.False(parser.Stream.CanRead);
             }
             finally
             {
