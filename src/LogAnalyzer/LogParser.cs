@@ -163,8 +163,7 @@ namespace LogAnalyzer
                             {
                                 try
                                 {
-                                    DateTime _dateTime = DateTime.ParseExact(m.Groups[DateCapturingGroup].Value, DateTimeFormat, DateCultureInfo);
-                                    le.DTime = _dateTime;
+                                    le.DTime = DateTime.ParseExact(m.Groups[DateCapturingGroup].Value, DateTimeFormat, DateCultureInfo);
                                 }
                                 catch (Exception e)
                                 {
@@ -179,8 +178,7 @@ namespace LogAnalyzer
                             {
                                 try
                                 {
-                                    LOG_LEVEL _level = (LOG_LEVEL)Enum.Parse(typeof(LOG_LEVEL), m.Groups[LevelCapturingGroup].Value);
-                                    le.Level = _level;   
+                                    le.Level = (LOG_LEVEL)Enum.Parse(typeof(LOG_LEVEL), m.Groups[LevelCapturingGroup].Value);
                                 }
                                 catch (Exception e)
                                 {
